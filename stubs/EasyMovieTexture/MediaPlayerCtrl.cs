@@ -13,7 +13,7 @@ public class MediaPlayerCtrl : MonoBehaviour {
     // The values of Android's MediaPlayer error codes.
     public enum MEDIAPLAYER_ERROR {
         MEDIA_ERROR_NOT_VALID_FOR_PROGRESSIVE_PLAYBACK = 200, MEDIA_ERROR_IO = -1004, MEDIA_ERROR_MALFORMED = -1007,
-        MEDIA_ERROR_TIMED_OUT = -110, MEDIA_ERROR_UNSUPPORTED = -1010, MEDIA_ERROR_SERVER_DIED = 100, MEDIA_ERROR_UNKNOWN = 1
+        MEDIA_ERROR_UNSUPPORTED = -1010, MEDIA_ERROR_UNKNOWN = 1
     }
 
     public delegate void VideoReady();
@@ -35,8 +35,6 @@ public class MediaPlayerCtrl : MonoBehaviour {
     private int duration;
     private double position; // ms, a double so that short frames add up
     private float volume = 1f;
-
-    public float Volume { get { return this.volume; } }
 
     public void Load(string url) {
         this.UnLoad();

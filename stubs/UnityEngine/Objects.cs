@@ -250,6 +250,8 @@ namespace UnityEngine {
         }
 
         public Transform FindChild(string name) { return this.Find(name); }
+
+        internal override string Describe() { return this.localRotation.w > 0.99999f ? null : "rotation " + this.localRotation.eulerAngles; }
     }
 
     public class RectTransform : Transform {
