@@ -279,6 +279,7 @@ public class Videoplayer : MonoBehaviour
                     rightEye = rightEyeSphere;
 					break;
 				case VideoVRFormat.ProjectionMode.NONE: 
+				case VideoVRFormat.ProjectionMode.UNKNOWN: // a video of no known VR format is shown flat
                     if (leftEyeHemisphere.activeSelf || leftEyeSphere.activeSelf) //change to NO-VR mode
                     {
                         //activate the canvas
@@ -319,6 +320,7 @@ public class Videoplayer : MonoBehaviour
                     rightMaterial.mainTextureOffset = force2DProjection ? leftMaterial.mainTextureOffset : new Vector2(0.5f, 0);
                     break;
                 case VideoVRFormat.StereoMode.NONE:
+                case VideoVRFormat.StereoMode.UNKNOWN:
                     rightMaterial.mainTextureScale = leftMaterial.mainTextureScale = new Vector2(1, 1);
                     rightMaterial.mainTextureOffset = leftMaterial.mainTextureOffset = new Vector2(0, 0);
                     break;
