@@ -67,8 +67,10 @@ namespace Dorvolin.Example {
                     }
                     break;
                 case "look":
+                    // A head held still goes on restarting what it sets off, so it is followed for a second only.
                     GvrViewer.Instance.HeadPose.Orientation = Quaternion.Euler(Number(words[1]), Number(words[2]), 0);
-                    break;
+                    Engine.Settle(1);
+                    return Screen();
                 case "back":
                     GvrViewer.Instance.BackButtonPressed = true;
                     Engine.Frame();

@@ -110,6 +110,9 @@ namespace Dorvolin.Tests {
             Assert.Equal(1, World.Get<CanvasGroup>("VRCanvas/VRControlPanel").alpha);
             Assert.Equal(30, GameObject.Find("VRCanvas").transform.rotation.eulerAngles.y, 3);
             Assert.Equal("(0, 0)", Eye("HemisphereRightEye").mainTextureOffset.ToString());
+            Assert.False(World.Get<CanvasGroup>("VRCanvas/VRControlPanel").interactable);
+            World.Do("look 25 30");
+            Assert.True(World.Get<CanvasGroup>("VRCanvas/VRControlPanel").interactable);
 
             World.Do("point VRCanvas/VRControlPanel/VolumeBar 0");
             Assert.Equal(0.5f, World.Get<RawImage>("VRCanvas/VRControlPanel/Mute").uvRect.x);

@@ -37,7 +37,7 @@ namespace Dorvolin.Tests {
             var example = "exec " + Path.Combine(AppContext.BaseDirectory, "Example.dll") + " " + folder;
             var tile = "Canvas/Items/Item0/VRThumbnailPrefabBig(Clone)/";
             var first = World.Run("dotnet", example, "click Canvas/OpenVRMenu\nclick " + tile + "FavIconButton\nclick " + tile + "PlayButton\n"
-                + "look 5 0\nlook 45 0\npoint VRCanvas/VRControlPanel/VolumeBar 0\nback\nclick Canvas/CardboardIcon\nquit\n", home);
+                + "look 5 0\nlook 45 0\nlook 25 0\npoint VRCanvas/VRControlPanel/VolumeBar 0\nback\nclick Canvas/CardboardIcon\nquit\n", home);
             Assert.StartsWith("== Menu ==", first);
             Assert.Contains("Mute [uv (0.5, 0, 0.5, 1)]", first);
             var thumbs = Path.Combine(home, "Dorvolin", "thumbs");

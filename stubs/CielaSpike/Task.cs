@@ -11,6 +11,8 @@ namespace CielaSpike {
     }
 
     public class Task : IEnumerator {
+        // Background parts run one at a time, as on a single worker thread.
+        static readonly object worker = new object();
         readonly IEnumerator routine;
         bool onBackground = true;
         volatile bool backgroundDone;
@@ -67,7 +69,9 @@ namespace CielaSpike {
             this.onBackground = true;
             this.backgroundDone = false;
             new Thread(() => {
-                while (this.State == TaskState.Running && this.Advance() && this.routine.Current != Ninja.JumpToUnity) {
+                lock (worker) {
+                    while (this.State == TaskState.Running && this.Advance() && this.routine.Current != Ninja.JumpToUnity) {
+                    }
                 }
                 this.backgroundDone = true;
             }) { IsBackground = true }.Start();

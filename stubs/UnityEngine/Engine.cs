@@ -63,6 +63,8 @@ namespace UnityEngine {
         // One frame: a pending scene load, Start, Update, then the coroutines.
         public static void Frame() {
             SceneManagement.SceneManager.LoadPending();
+            // Coroutines started in this frame take their next step in the next one.
+            var running = coroutines.ToList();
             var behaviours = AllObjects().SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.gameObject.activeInHierarchy)) {
                 b.started = true;
@@ -71,7 +73,7 @@ namespace UnityEngine {
             foreach (var b in behaviours.Where(b => !b.destroyed && b.gameObject.activeInHierarchy)) {
                 Send(b, "Update");
             }
-            foreach (var c in coroutines.ToList()) {
+            foreach (var c in running) {
                 if (c.done || c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) {
                     c.done = true;
                 } else if (Ready(c.waitingFor, c)) {
