@@ -20,7 +20,7 @@ namespace UnityEngine {
         public static T Load<T>(string path) where T : Object {
             if (typeof(T) == typeof(GameObject)) {
                 if (!prefabs.ContainsKey(path) && prefabBuilders.ContainsKey(path)) {
-                    var prefab = Engine.Build(() => prefabBuilders[path]());
+                    var prefab = Engine.Build(prefabBuilders[path], false);
                     Engine.roots.Remove(prefab);
                     prefabs[path] = prefab;
                 }

@@ -17,8 +17,9 @@ namespace UnityEngine {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double frameDue;
 
-        // Objects made inside build get their Awake once the whole tree stands, as in a loaded scene.
-        public static T Build<T>(Func<T> build) {
+        // Objects made inside build get their Awake once the whole tree stands, as in a loaded
+        // scene; a prefab asset gets none.
+        public static T Build<T>(Func<T> build, bool awaken = true) {
             var outer = pendingAwake;
             pendingAwake = new List<Component>();
             var awake = pendingAwake;
@@ -28,7 +29,9 @@ namespace UnityEngine {
             } finally {
                 pendingAwake = outer;
             }
-            awake.ForEach(Awaken);
+            if (awaken) {
+                awake.ForEach(Awaken);
+            }
             return result;
         }
 

@@ -39,12 +39,17 @@ namespace UnityEngine {
                 clone.gameObject = copy;
                 copy.components.Add(clone);
                 map[c] = clone;
+                Engine.Awaken(clone);
             }
             foreach (var child in source.transform.children) {
                 Clone(child.gameObject, map).transform.SetParent(copy.transform, false);
             }
             copy.transform.localPosition = source.transform.localPosition;
             copy.transform.localRotation = source.transform.localRotation;
+            if (source.transform is RectTransform) {
+                ((RectTransform)copy.transform).pivot = ((RectTransform)source.transform).pivot;
+                ((RectTransform)copy.transform).sizeDelta = ((RectTransform)source.transform).sizeDelta;
+            }
             if (source.transform.parent == null) {
                 foreach (var c in copy.components) {
                     Remap(c, map);
