@@ -51,13 +51,8 @@ namespace UnityEngine {
                 ((RectTransform)copy.transform).sizeDelta = ((RectTransform)source.transform).sizeDelta;
             }
             if (source.transform.parent == null) {
-                foreach (var c in copy.components) {
+                foreach (var c in copy.GetComponentsInChildren<Component>(true)) {
                     Remap(c, map);
-                }
-                foreach (var t in copy.GetComponentsInChildren<Transform>(true).Skip(1)) {
-                    foreach (var c in t.gameObject.components) {
-                        Remap(c, map);
-                    }
                 }
             }
             return copy;
