@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Dorvolin;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
