@@ -83,9 +83,7 @@ namespace SQLite4Unity3d {
             Type type = obj.GetType();
             PropertyInfo[] columns = Columns(type).Where(p => !Has<AutoIncrementAttribute>(p)).ToArray();
             PropertyInfo autoKey = Columns(type).FirstOrDefault(p => Has<AutoIncrementAttribute>(p));
-            string sql = columns.Length == 0
-                ? "insert into \"" + type.Name + "\" default values"
-                : "insert into \"" + type.Name + "\" (" + string.Join(", ", columns.Select(p => "\"" + p.Name + "\""))
+            string sql = "insert into \"" + type.Name + "\" (" + string.Join(", ", columns.Select(p => "\"" + p.Name + "\""))
                     + ") values (" + string.Join(", ", columns.Select((p, i) => "$p" + i)) + ")";
             return this.Run(() => {
                 int count = this.Execute(sql, columns.Select(p => p.GetValue(obj)).ToArray());
@@ -102,10 +100,7 @@ namespace SQLite4Unity3d {
 
         public int Update(object obj) {
             Type type = obj.GetType();
-            PropertyInfo key = Columns(type).FirstOrDefault(p => Has<PrimaryKeyAttribute>(p));
-            if (key == null) {
-                throw new NotSupportedException("Cannot update " + type.Name + ": it has no PK");
-            }
+            PropertyInfo key = Columns(type).First(p => Has<PrimaryKeyAttribute>(p));
             PropertyInfo[] columns = Columns(type).Where(p => p != key).ToArray();
             string sql = "update \"" + type.Name + "\" set "
                 + string.Join(", ", columns.Select((p, i) => "\"" + p.Name + "\" = $p" + i))

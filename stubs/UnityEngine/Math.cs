@@ -79,7 +79,6 @@ namespace UnityEngine {
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color black { get { return new Color(0, 0, 0, 1); } }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public override string ToString() { return string.Format(Mathf.Invariant, "rgba({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", this.r, this.g, this.b, this.a); }
     }
 
     public static class Mathf {
