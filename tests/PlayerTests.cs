@@ -169,6 +169,11 @@ namespace Dorvolin.Tests {
             slider.transform.rotation = Quaternion.Euler(0, -90, 0);
             World.Do("point TestSlider 0.75");
             Assert.Equal(0.75f, clicked, 3);
+            // Half a turn, 2 m away as the VR canvas stands: the slider runs toward negative x.
+            slider.transform.position = new Vector3(0, 0, 2);
+            slider.transform.rotation = Quaternion.Euler(0, 180, 0);
+            World.Do("point TestSlider 0.25");
+            Assert.Equal(0.25f, clicked, 3);
         }
     }
 }

@@ -120,5 +120,28 @@ namespace Dorvolin.Tests {
             Engine.Settle(30);
             Assert.Equal(0, tile.GetComponent<CanvasGroup>().alpha);
         }
+
+        [Fact]
+        public void TileInterruptedMidwayStillEndsShown() {
+            World.Open("VRMenu");
+            var tile = World.Get<VRThumbnailPrefab>(World.Tile(0));
+            var thumb = World.Get<RawImage>(World.Tile(0) + "/Thumbnail");
+            tile.SetData(null);
+            Engine.Settle(30);
+            tile.SetData(new VideoInfo() { FullPath = "/gone/a.mp4", Title = "a" });
+            Engine.Frame();
+            tile.SetData(new VideoInfo() { FullPath = "/gone/a.mp4", Title = "a" });
+            Engine.Settle(30);
+            Assert.Equal(1, tile.GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(16, thumb.texture.width);
+
+            tile.SetData(null);
+            Engine.Settle(30);
+            tile.SetData(new VideoInfo() { FullPath = "/gone/b.mp4", Title = "b" });
+            Engine.Frame();
+            tile.SetData(new VideoInfo() { FullPath = "/gone/c.mp4", Title = "c", PathToThumbnail = Path.Combine(Application.dataPath, "assets", "no_thumb.png") });
+            Engine.Settle(30);
+            Assert.Equal(1, thumb.color.a);
+        }
     }
 }

@@ -102,9 +102,10 @@ namespace Dorvolin {
 
 		VideoInfoLocal GetVideoInfoLocal(string filename, long filesize) {
 			
-			// Key joins name and size as text, e.g. "a.mp4" + 1024 gives "a.mp41024"; the same
-			// file with a changed size becomes a new entry.
-			var videokey = filename + filesize;
+			// Key joins name and size as text, e.g. "a.mp4" + 1024 gives "a.mp4/1024"; a file name
+			// holds no "/", so no two videos share a key. The same file with a changed size becomes
+			// a new entry.
+			var videokey = filename + "/" + filesize;
 
 			VideoInfoLocal result = null;
 
@@ -164,7 +165,7 @@ namespace Dorvolin {
 				connection.Insert(video);
 				// Dictionary.Add throws on a duplicate key; this runs only after a lookup miss, so
 				// the key is absent.
-				videoInfoLocalCache.Add(filename + filesize, video);
+				videoInfoLocalCache.Add(filename + "/" + filesize, video);
 			} else {
 				video.ThumbnailFile = thumbnailPath;
 				// Remote rows have no Updated column, so only local rows get a timestamp here.
@@ -215,7 +216,7 @@ namespace Dorvolin {
 				video.VRMode = vrFormatCode;
 
 				connection.Insert(video);
-				videoInfoLocalCache.Add(filename + filesize, video);
+				videoInfoLocalCache.Add(filename + "/" + filesize, video);
 			} else {
 				video.VRMode = vrFormatCode;
 				video.Updated = DateTime.Now;
@@ -258,7 +259,7 @@ namespace Dorvolin {
 				video.Favorite = isFavorite;
 
 				connection.Insert(video);
-				videoInfoLocalCache.Add(filename + filesize, video);
+				videoInfoLocalCache.Add(filename + "/" + filesize, video);
 			} else {
 				video.Favorite = isFavorite;
 				video.Updated = DateTime.Now;

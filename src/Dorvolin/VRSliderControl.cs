@@ -48,9 +48,9 @@ namespace Dorvolin {
             float diffHorizontal = corners[3].x - corners[0].x;
             float diffVertical = corners[3].z - corners[0].z; // seems to be weird that we have vertical lines at corners [3] and [0], x and z
 
-            // The slider axis is taken from whichever world axis shows the larger extent. An
-            // extent of zero on both axes would divide by zero.
-            if (diffVertical > diffHorizontal) {
+            // The slider axis is taken from whichever world axis shows the larger extent, in either
+            // direction. An extent of zero on both axes would divide by zero.
+            if (Mathf.Abs(diffVertical) > Mathf.Abs(diffHorizontal)) {
                 offset = (pos.z - corners[0].z) / diffVertical;
             } else {
                 offset = (pos.x - corners[0].x) / diffHorizontal;

@@ -57,9 +57,12 @@ namespace Dorvolin {
 
         /// <summary>
         /// Compares the old and new video to pick the fade: in, out, or out and then in. The same
-        /// path again leaves the tile untouched.
+        /// path again, or no video again, leaves the tile and its running fade untouched.
         /// </summary>
         public void SetData(VideoInfo videoInfo) {
+            if ((this.videoInfo == null && videoInfo == null) || (this.videoInfo != null && videoInfo != null && this.videoInfo.FullPath.Equals(videoInfo.FullPath))) {
+                return;
+            }
             this.StopAllCoroutines();
 
             // Stop previous creating thumbnail processes (happens when user switched quickly between video lists)
@@ -103,7 +106,10 @@ namespace Dorvolin {
                 this.SetProjectionIcon();
 
                 // The 2x2 size is a placeholder, since LoadImageIntoTexture resizes the texture to
-                // the image.
+                // the image. The old texture is released first.
+                if (this.thumb.texture != null) {
+                    Destroy(this.thumb.texture);
+                }
                 var tex = new Texture2D(2, 2);
                 string filename = null;
 
@@ -117,6 +123,8 @@ namespace Dorvolin {
                         Debug.LogError("Unable to load thumbnail image " + filename);
                     }
                     this.thumb.texture = tex;
+                    // An interrupted generation may have left the thumbnail transparent.
+                    this.thumb.color = new Color(this.thumb.color.r, this.thumb.color.g, this.thumb.color.b, 1f);
                     this.playButton.SetActive(true);
 
                     yield return this.StartCoroutine("FadeCanvas", true);
@@ -200,6 +208,9 @@ namespace Dorvolin {
         }
 
         public void OnFavoriteClick() {
+            if (this.videoInfo == null) {
+                return;
+            }
             this.videoInfo.Favorite = !this.videoInfo.Favorite;
             Grid.videoLib.UpdateFavorite(this.videoInfo);
             this.SetFavoriteIcon();
@@ -232,6 +243,9 @@ namespace Dorvolin {
         }
 
         public void OnPlayClick() {
+            if (this.videoInfo == null) {
+                return;
+            }
             Grid.appController.OpenVideoPlayer(this.videoInfo);
         }
 

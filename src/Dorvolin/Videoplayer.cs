@@ -600,6 +600,7 @@ public class Videoplayer : MonoBehaviour
 			}
 			else
 			{
+				StopCoroutine("FadeVRControlPanel");
 				vrControlPanelShown = false;
 				vrCanvasGroup.alpha = 0;
 				vrCanvasGroup.interactable = false;
@@ -649,6 +650,7 @@ public class Videoplayer : MonoBehaviour
             }
             else
             {
+                StopCoroutine("FadeControlPanel");
                 noVRCanvasGroup.alpha = 0;
                 noVRCanvasGroup.interactable = false;
                 noVRCanvasGroup.blocksRaycasts = false;

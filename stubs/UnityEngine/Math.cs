@@ -86,6 +86,7 @@ namespace UnityEngine {
         public const float Rad2Deg = (float)(180 / Math.PI);
         public const float Deg2Rad = (float)(Math.PI / 180);
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
+        public static float Abs(float f) { return Math.Abs(f); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
     }

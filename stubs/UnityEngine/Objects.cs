@@ -16,6 +16,11 @@ namespace UnityEngine {
             go.transform.root.gameObject.dontDestroy = true;
         }
 
+        // Releases an asset such as a texture; it holds no memory outside this object here.
+        public static void Destroy(Object obj) {
+            obj.destroyed = true;
+        }
+
         public static T FindObjectOfType<T>() where T : Component {
             return Engine.SceneObjects().Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);
         }
