@@ -138,7 +138,7 @@ public class Videoplayer : MonoBehaviour
                 throw new UnityException("No video info set");
             }
                 
-            leftEyeSphere = GameObject.Find("SphereLeftEye"); ;
+            leftEyeSphere = GameObject.Find("SphereLeftEye");
             rightEyeSphere = GameObject.Find("SphereRightEye");
             leftEyeHemisphere = GameObject.Find("HemisphereLeftEye");
             rightEyeHemisphere = GameObject.Find("HemisphereRightEye");
