@@ -157,7 +157,7 @@ public class Videoplayer : MonoBehaviour
 			if(vrCanvasRectTransform.pivot.y != 0)
 				throw new UnityException("Pivot of y should be set to zero (bottom line)!");
 			//set height of middle of the canvas to halfway height of the viewer
-			float newY = -1.0f * vrCanvas.transform.position.z * Mathf.Tan(0.610865238198015f);
+			float newY = -1.0f * vrCanvas.transform.position.z * Mathf.Tan(angleShowPanel * Mathf.Deg2Rad);
 			vrCanvas.transform.position = new Vector3(vrCanvas.transform.position.x, newY, vrCanvas.transform.position.z);
 			//This position must be kept in mind
 			vrCanvasPosition = vrCanvas.transform.position;
