@@ -251,11 +251,11 @@ namespace Dorvolin {
 
         private IEnumerator FadeCanvas(bool fadeIn) {
             var speed = 0.5f * (fadeIn ? 1 : -1);
-            var fadingOutSpeed = 1f / speed;
+            var fadingSpeed = 1f / speed;
 
             var canvasAlpha = this.canvasGroup.alpha;
             while ((canvasAlpha >= 0f && !fadeIn) || (canvasAlpha <= 1f && fadeIn)) {
-                canvasAlpha += Time.deltaTime * fadingOutSpeed;
+                canvasAlpha += Time.deltaTime * fadingSpeed;
                 this.canvasGroup.alpha = Mathf.Clamp(canvasAlpha, 0f, 1f);
                 yield return null;
             }

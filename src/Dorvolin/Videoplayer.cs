@@ -614,11 +614,11 @@ public class Videoplayer : MonoBehaviour
             // Fades take 1 / |speed| seconds, here 2 s from 0 to full; the loop stops once alpha
             // passes the clamp bound. Shown state and input are applied only at the end.
             float speed = 0.5f * (fadeIn ? 1: -1); //abs. value: time in seconds
-            float fadingOutSpeed = 1 / speed;
+            float fadingSpeed = 1 / speed;
             float canvasAlpha = vrCanvasGroup.alpha;
 			while ((canvasAlpha >= 0f && !fadeIn)|(canvasAlpha <= 1f && fadeIn))
 			{
-				canvasAlpha = canvasAlpha + Time.deltaTime * fadingOutSpeed;
+				canvasAlpha = canvasAlpha + Time.deltaTime * fadingSpeed;
 				vrCanvasGroup.alpha = Mathf.Clamp(canvasAlpha, 0f, 1f);
 				yield return null;
 			}
@@ -663,11 +663,11 @@ public class Videoplayer : MonoBehaviour
 		{
             // 1 / 0.4 gives a 2.5 s fade.
             float speed = 0.4f * (fadeIn ? 1 : -1); //abs. value: time in seconds
-            float fadingOutSpeed = 1 / speed;
+            float fadingSpeed = 1 / speed;
             float canvasAlpha = noVRCanvasGroup.alpha;
 			while ((canvasAlpha >= 0f && !fadeIn)|(canvasAlpha <= 1f && fadeIn))
 			{
-				canvasAlpha = canvasAlpha + Time.deltaTime * fadingOutSpeed;
+				canvasAlpha = canvasAlpha + Time.deltaTime * fadingSpeed;
 				noVRCanvasGroup.alpha = Mathf.Clamp(canvasAlpha, 0f, 1f);
 				yield return null;
 			}
