@@ -43,9 +43,7 @@ namespace Dorvolin {
 				Debug.Log("Database written to " + localDbPath);
 			}
 
-			var dbPath = localDbPath;
-
-			connection = new SQLiteConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+			connection = new SQLiteConnection(localDbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 			int dbVersion = 0;
 			KeyValueStore versionKV = null;
 

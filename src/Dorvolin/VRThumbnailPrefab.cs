@@ -145,10 +145,9 @@ namespace Dorvolin {
                     if (this.videoInfo.PathToThumbnail != null && File.Exists(this.videoInfo.PathToThumbnail)) {
                         filename = "file://" + this.videoInfo.PathToThumbnail;
                     } else {
-                        var name = "no_thumb.png";
                         // Falls back to the image bundled inside the APK, which is read through a
                         // jar: URL.
-                        filename = "jar:file://" + Application.dataPath + "!/assets/" + name;
+                        filename = "jar:file://" + Application.dataPath + "!/assets/no_thumb.png";
                     }
 
                     WWW www = new WWW(filename);
